@@ -30,6 +30,7 @@ namespace SolriVo.Core.Services.SolriVo
         private bool connectionOpenedByUs = false;
         private bool isClosed = false;
         private readonly IEspritApi iEspritApi;
+        private readonly IMapper mapper;
 
         public SolriVo()
         {
@@ -37,14 +38,18 @@ namespace SolriVo.Core.Services.SolriVo
             
             iEspritApi = espritApiFactory.CreateEspritApi();
             
-            Mapper.CreateMap<XRaySpectrum, Interface.Types.XRaySpectrum>()
-                .ForMember(dest => dest.ChannelData, opts => opts.ResolveUsing(CopyNativeChannelData));
+            var configuration = new MapperConfiguration(cfg =>
+            {
+                cfg.CreateMap<XRaySpectrum, Interface.Types.XRaySpectrum>()
+                    .ForMember(dest => dest.ChannelData, opts => opts.MapFrom(src => CopyNativeChannelData(src)));
 
-            Mapper.CreateMap<Interface.Types.XRayCoordinate, XRayCoordinate>()
-                .ForMember(dest => dest.XStart, opts => opts.MapFrom(src => src.X))
-                .ForMember(dest => dest.XCount, opts => opts.UseValue(1));
+                cfg.CreateMap<Interface.Types.XRayCoordinate, XRayCoordinate>()
+                    .ForMember(dest => dest.XStart, opts => opts.MapFrom(src => src.X))
+                    .ForMember(dest => dest.XCount, opts => opts.MapFrom(src => 1));
+            });
 
-            Mapper.AssertConfigurationIsValid();
+            configuration.AssertConfigurationIsValid();
+            mapper = configuration.CreateMapper();
 
             Log.Info("SolriVo created");
         }
@@ -146,14 +151,14 @@ namespace SolriVo.Core.Services.SolriVo
             XRaySpectrum nativeSpectrum;
             ThrowOnFailure(iEspritApi.GetSpectrum(connectionId, index, out nativeSpectrum, Marshal.SizeOf(typeof(XRaySpectrum))));
 
-            spectrum = Mapper.Map<Interface.Types.XRaySpectrum>(nativeSpectrum);
+            spectrum = mapper.Map<Interface.Types.XRaySpectrum>(nativeSpectrum);
         }
 
         public virtual void StartPointListMeasurement(int SPU, int segmentCount, Interface.Types.XRayCoordinate[] XRayCoordinateOlds, int collectionTimeMilliseconds)
         {
             Log.Info($"Capturing {XRayCoordinateOlds.Length} XRays");
 
-            var nativeXRayCoordinateOlds = Mapper.Map<XRayCoordinate[]>(XRayCoordinateOlds);
+            var nativeXRayCoordinateOlds = mapper.Map<XRayCoordinate[]>(XRayCoordinateOlds);
 
             ThrowOnFailure(iEspritApi.StartPointListMeasurement(connectionId, SPU, segmentCount, nativeXRayCoordinateOlds, collectionTimeMilliseconds));
         }
@@ -162,7 +167,7 @@ namespace SolriVo.Core.Services.SolriVo
         {
             XRaySpectrum nativeSpectrum;
             ThrowOnFailure(iEspritApi.GetPointListSpectrum(connectionId, index, out nativeSpectrum, Marshal.SizeOf(typeof(XRaySpectrum))));
-            spectrum = Mapper.Map<Interface.Types.XRaySpectrum>(nativeSpectrum);
+            spectrum = mapper.Map<Interface.Types.XRaySpectrum>(nativeSpectrum);
         }
         
         public virtual IEnumerable<Interface.Types.XRaySpectrum> StartPointListMeasurementEx(int SPU, int segmentCount, Interface.Types.XRayCoordinate[] xrayCoordinates, int collectionTimeMilliseconds)

@@ -1,7 +1,7 @@
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Description;
-using SolriVo.Contract.SolriVo.Interface;
+using SolriVo.Interface;
 using SolriVo.Core.Properties;
 using SolriVo.Core.Services.SolriVo;
 

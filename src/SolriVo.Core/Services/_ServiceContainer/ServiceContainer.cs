@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 using System.Collections.Generic;
-using SolriVo.Contract.SolriVo.Interface;
+using SolriVo.Interface;
 using SolriVo.Core.Properties;
 
 namespace SolriVo.Core.Services.ServiceContainer 

@@ -1,5 +1,7 @@
 using SolriVo.Interface.Types;
 using SolriVo.Interface.Types.NativeEspritApi;
+using XRaySpectrum = SolriVo.Interface.Types.NativeEspritApi.XRaySpectrum;
+using XRayCoordinate = SolriVo.Interface.Types.NativeEspritApi.XRayCoordinate;
 using System.Text;
 
 namespace SolriVo.Core.Services.EspritApiFactory.EspritApi.x64

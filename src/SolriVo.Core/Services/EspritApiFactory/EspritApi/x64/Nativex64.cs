@@ -1,5 +1,7 @@
 using SolriVo.Interface.Types;
 using SolriVo.Interface.Types.NativeEspritApi;
+using XRaySpectrum = SolriVo.Interface.Types.NativeEspritApi.XRaySpectrum;
+using XRayCoordinate = SolriVo.Interface.Types.NativeEspritApi.XRayCoordinate;
 using System.Runtime.InteropServices;
 using System.Text;
 

@@ -2,12 +2,6 @@ using System;
 
 namespace SolriVo.Core.Services.LoggingService
 {
-    public interface ILoggingService
-    {
-        ILogger Logger { get; }
-        void SetLoggingProvider(ILogger logger);
-    }
-
     public interface ILogger : IDisposable
     {
         string GetLoggerLocation();
