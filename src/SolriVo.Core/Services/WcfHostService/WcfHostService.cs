@@ -45,7 +45,7 @@ namespace SolriVo.Core.Services.WcfHostService
             host = new ServiceHost(typeof(Services.SolriVo.SolriVo), EndpointAddress);
 
             var mdb = new ServiceMetadataBehavior();
-            mdb.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+            mdb.MetadataExporter.GetType().GetProperty("PolicyVersion")?.SetValue(mdb.MetadataExporter, PolicyVersion.Policy15); // Mono's MetadataExporter has no PolicyVersion
             host.Description.Behaviors.Add(mdb);
             
             host.Open();
