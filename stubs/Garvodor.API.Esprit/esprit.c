@@ -144,7 +144,7 @@ static void addCounts(double *counts, const double *x, const double *y, int poin
     {
         double energy = c * kevPerChannel, value = 0;
         if (energy > 0.2 && energy < HIGH_VOLTAGE_KV) /* bremsstrahlung background */
-            value += 0.02 * (HIGH_VOLTAGE_KV - energy) / energy;
+            value += 0.01 * (HIGH_VOLTAGE_KV - energy) / energy * kevPerChannel;
         for (size_t l = 0; l < sizeof(lines) / sizeof(lines[0]); l++)
         {
             double sigma = sqrt(0.0008 + 0.0004 * lines[l].energy), d = (energy - lines[l].energy) / sigma;
@@ -345,7 +345,7 @@ int GetSpectrumMeasureState(uint32_t connectionId, int spu, bool *running, doubl
     CHECK_CONNECTION(connectionId);
     CHECK_SPU(spu);
     double si, fe, cu, measured = measurement.started ? measuredMs() : 0;
-    *running = measurement.started && measured < measurement.durationMs;
+    *running = measurement.started && !measurement.stopped && measured < measurement.durationMs;
     *state = measurement.started ? 100.0 * measured / measurement.durationMs : 0;
     composition(measurement.beamX, measurement.beamY, &si, &fe, &cu);
     *pulseRate = *running ? COUNT_RATE * (0.9 + 0.2 * cu) : 0;

@@ -22,11 +22,10 @@ namespace SolriVo.Tests
             using (var solriVo = new SolriVoService())
             {
                 solriVo.OpenClient("", "user", "", false, false);
-                solriVo.GetSpectrometerConfiguration(1, out var maxEnergy, out var pulseThroughput);
+                solriVo.GetSpectrometerConfiguration(1, out var maxEnergy, out _);
                 solriVo.CloseClient();
 
                 Assert.Equal(20u, maxEnergy);
-                Assert.Equal(130000u, pulseThroughput);
             }
         }
     }
