@@ -123,22 +123,23 @@ static void composition(double x, double y, double *si, double *fe, double *cu)
     *si = (2 - a - b) / 2;
 }
 
-/* Adds the counts of liveSeconds measured on average over the given points of the specimen. */
-static void addCounts(double *counts, const double *x, const double *y, int pointCount, double liveSeconds)
+/* Adds the counts of liveSeconds measured on average over a rectangle of pixels of the specimen. */
+static void addCounts(double *counts, int x, int y, int width, int height, double liveSeconds)
 {
     static const struct { double energy, weight; int element; } lines[] = {
         { 1.740, 1.0, 0 }, { 1.836, 0.03, 0 },                    /* Si Ka, Kb */
         { 6.404, 1.0, 1 }, { 7.058, 0.13, 1 }, { 0.705, 0.2, 1 }, /* Fe Ka, Kb, La */
         { 8.048, 1.0, 2 }, { 8.905, 0.13, 2 }, { 0.930, 0.2, 2 }  /* Cu Ka, Kb, La */
     };
-    double fractions[3] = { 0, 0, 0 }, si, fe, cu;
-    for (int i = 0; i < pointCount; i++)
-    {
-        composition(x[i], y[i], &si, &fe, &cu);
-        fractions[0] += si / pointCount;
-        fractions[1] += fe / pointCount;
-        fractions[2] += cu / pointCount;
-    }
+    double fractions[3] = { 0, 0, 0 }, si, fe, cu, pixels = (double)width * height;
+    for (int row = y; row < y + height; row++)
+        for (int column = x; column < x + width; column++)
+        {
+            composition(column, row, &si, &fe, &cu);
+            fractions[0] += si / pixels;
+            fractions[1] += fe / pixels;
+            fractions[2] += cu / pixels;
+        }
     double kevPerChannel = parameterValue("EnergyPerChannel") / 1000.0;
     for (int c = 1; c < CHANNELS; c++)
     {
@@ -154,8 +155,11 @@ static void addCounts(double *counts, const double *x, const double *y, int poin
     }
 }
 
-static void fillSpectrum(XRaySpectrum *spectrum, const double *counts, double realMs, double liveMs)
+/* Measures a spectrum over a rectangle of pixels for realMs, of which 90% is live time. */
+static void measure(XRaySpectrum *spectrum, int x, int y, int width, int height, double realMs)
 {
+    double counts[CHANNELS] = { 0 }, liveMs = realMs * 0.9;
+    addCounts(counts, x, y, width, height, liveMs / 1000.0);
     memset(spectrum, 0, sizeof(*spectrum));
     strcpy(spectrum->Identifier, "Esprit stand-in");
     spectrum->Version = 1;
@@ -169,13 +173,6 @@ static void fillSpectrum(XRaySpectrum *spectrum, const double *counts, double re
     spectrum->LifeTime = (int32_t)liveMs;
     for (int c = 0; c < CHANNELS; c++)
         spectrum->buffer[c] = (int32_t)lround(counts[c]);
-}
-
-static void measurePoints(XRaySpectrum *spectrum, const double *x, const double *y, int pointCount, double realMs, double liveMs)
-{
-    double counts[CHANNELS] = { 0 };
-    addCounts(counts, x, y, pointCount, liveMs / 1000.0);
-    fillSpectrum(spectrum, counts, realMs, liveMs);
 }
 
 static int copySpectrum(XRaySpectrum *target, const XRaySpectrum *source, int bufferSize)
@@ -370,8 +367,7 @@ int ReadSpectrum(uint32_t connectionId, int spu)
     CHECK_SPU(spu);
     if (!measurement.started)
         return SPECTRUM_BUFFER_EMPTY;
-    double realMs = measuredMs(), x = measurement.beamX, y = measurement.beamY;
-    measurePoints(&spectrumBuffers[spu], &x, &y, 1, realMs, realMs * 0.9);
+    measure(&spectrumBuffers[spu], measurement.beamX, measurement.beamY, 1, 1, measuredMs());
     spectrumBufferFilled[spu] = true;
     return SUCCESS;
 }
@@ -401,17 +397,7 @@ int StartPointListMeasurement(uint32_t connectionId, int spu, int segmentCount, 
     pointListSpectra = calloc(segmentCount, sizeof(XRaySpectrum));
     pointListCount = segmentCount;
     for (int i = 0; i < segmentCount; i++)
-    {
-        double *x = malloc(segments[i].XCount * sizeof(double)), *y = malloc(segments[i].XCount * sizeof(double));
-        for (int p = 0; p < segments[i].XCount; p++)
-        {
-            x[p] = segments[i].XStart + p;
-            y[p] = segments[i].Y;
-        }
-        measurePoints(&pointListSpectra[i], x, y, segments[i].XCount, collectionTimeMilliseconds, collectionTimeMilliseconds * 0.9);
-        free(x);
-        free(y);
-    }
+        measure(&pointListSpectra[i], segments[i].XStart, segments[i].Y, segments[i].XCount, 1, collectionTimeMilliseconds);
     return SUCCESS;
 }
 
@@ -538,16 +524,7 @@ int HyMapSaveToFile(uint32_t connectionId, const char *fileName)
         return FILE_ERROR;
 
     double collectedMs = hyperMap.running ? hyperMapMs(false) : hyperMap.collectedMs, counts[CHANNELS] = { 0 };
-    int pixels = hyperMap.width * hyperMap.height;
-    double *x = malloc(pixels * sizeof(double)), *y = malloc(pixels * sizeof(double));
-    for (int i = 0; i < pixels; i++)
-    {
-        x[i] = i % hyperMap.width;
-        y[i] = i / hyperMap.width;
-    }
-    addCounts(counts, x, y, pixels, collectedMs * 0.9 / 1000.0);
-    free(x);
-    free(y);
+    addCounts(counts, 0, 0, hyperMap.width, hyperMap.height, collectedMs * 0.9 / 1000.0);
 
     fprintf(file, "<HyperMap Width=\"%d\" Height=\"%d\" PixelTime=\"%d\" RealTime=\"%.0f\">\n<SumSpectrum ChannelCount=\"%d\" CalibrationLin=\"%g\">",
             hyperMap.width, hyperMap.height, hyperMap.pixelTime, collectedMs, CHANNELS, parameterValue("EnergyPerChannel") / 1000.0);
