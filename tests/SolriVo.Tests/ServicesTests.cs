@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 using SolriVo.Core.Services;
 using SolriVo.Core.Services.LoggingService;
 using SolriVo.Core.Services.ServiceContainer;
@@ -29,6 +32,36 @@ namespace SolriVo.Tests
             Assert.Equal(new[] { "list", "logging" }, created);
             Assert.True(raised);
             Assert.True(container.IsServicesInitialized);
+        }
+
+        [Fact]
+        public void ConcurrentRequestsCreateAServiceOnce()
+        {
+            var created = 0;
+            var creating = new ManualResetEventSlim();
+            Func<object> slowCreator = () => { Interlocked.Increment(ref created); creating.Set(); Thread.Sleep(200); return new List<int>(); };
+            var container = new ServiceContainer();
+            container.RegisterService<IList<int>>(slowCreator);
+            var start = new Barrier(2);
+            Func<IList<int>> request = () => { start.SignalAndWait(); return container.GetService<IList<int>>(); };
+
+            var first = Task.Run(request);
+            var second = Task.Run(request);
+
+            Assert.Same(first.Result, second.Result);
+            Assert.Equal(1, created);
+
+            var initialized = new ServiceContainer();
+            initialized.RegisterService<IList<int>>(slowCreator);
+            created = 0;
+            creating.Reset();
+            var requested = Task.Run(() => initialized.GetService<IList<int>>());
+            creating.Wait();
+
+            initialized.InitializeServices();
+
+            Assert.Same(requested.Result, initialized.GetService<IList<int>>());
+            Assert.Equal(1, created);
         }
 
         [Fact]

@@ -67,15 +67,22 @@ namespace SolriVo.Core.Services.ServiceContainer
 
                 if (!serviceInstantiated) 
                 {
-                    object service;
                     lock (registeredServices[serviceType])
                     {
-                        service = registeredServices[serviceType]();
-                    }
+                        lock (services)
+                        {
+                            serviceInstantiated = services.ContainsKey(serviceType);
+                        }
 
-                    lock (services)
-                    {
-                        services[serviceType] = service;
+                        if (!serviceInstantiated)
+                        {
+                            var service = registeredServices[serviceType]();
+
+                            lock (services)
+                            {
+                                services[serviceType] = service;
+                            }
+                        }
                     }
                 }
 
@@ -101,17 +108,22 @@ namespace SolriVo.Core.Services.ServiceContainer
             {
                 foreach (var serviceCreator in registeredServices)
                 {
-                    if (!services.ContainsKey(serviceCreator.Key))
+                    lock (serviceCreator.Value)
                     {
-                        object service;
-                        lock (serviceCreator.Value)
-                        {
-                            service = serviceCreator.Value();
-                        }
-
+                        bool serviceInstantiated;
                         lock (services)
                         {
-                            services[serviceCreator.Key] = service;
+                            serviceInstantiated = services.ContainsKey(serviceCreator.Key);
+                        }
+
+                        if (!serviceInstantiated)
+                        {
+                            var service = serviceCreator.Value();
+
+                            lock (services)
+                            {
+                                services[serviceCreator.Key] = service;
+                            }
                         }
                     }
                 }
