@@ -35,7 +35,7 @@ namespace SolriVo.Tests
         }
 
         [Fact]
-        public void ConcurrentRequestsCreateAServiceOnce()
+        public async Task ConcurrentRequestsCreateAServiceOnce()
         {
             var created = 0;
             var creating = new ManualResetEventSlim();
@@ -48,7 +48,7 @@ namespace SolriVo.Tests
             var first = Task.Run(request);
             var second = Task.Run(request);
 
-            Assert.Same(first.Result, second.Result);
+            Assert.Same(await first, await second);
             Assert.Equal(1, created);
 
             var initialized = new ServiceContainer();
@@ -60,7 +60,7 @@ namespace SolriVo.Tests
 
             initialized.InitializeServices();
 
-            Assert.Same(requested.Result, initialized.GetService<IList<int>>());
+            Assert.Same(await requested, initialized.GetService<IList<int>>());
             Assert.Equal(1, created);
         }
 
