@@ -463,10 +463,15 @@ int GetSpectrometerParams(uint32_t connectionId, int spu, char *buffer, int *buf
 {
     CHECK_CONNECTION(connectionId);
     CHECK_SPU(spu);
-    char xml[1024];
+    char xml[2048];
     int length = sprintf(xml, "<TRTHeaderedClass><ClassInstance Type=\"TRTDetectorHeader\">");
     for (int i = 0; i < PARAMETER_COUNT; i++)
-        length += sprintf(xml + length, "<%s>%s</%s>", parameters[i].name, parameters[i].value, parameters[i].name);
+    {
+        length += sprintf(xml + length, "<%s>", parameters[i].name);
+        for (const char *c = parameters[i].value; *c; c++) /* values set through SendRCLCommand may hold markup */
+            length += sprintf(xml + length, *c == '<' ? "&lt;" : *c == '&' ? "&amp;" : "%c", *c);
+        length += sprintf(xml + length, "</%s>", parameters[i].name);
+    }
     length += sprintf(xml + length, "</ClassInstance></TRTHeaderedClass>");
     if (*bufferSize <= length)
     {
