@@ -45,7 +45,7 @@ namespace SolriVo.Interface
         void GetSpectrum(int index, out XRaySpectrum spectrum);
 
         [OperationContract, FaultContract(typeof(ReturnCodes))]
-        void StartPointListMeasurement(int SPU, int segmentCount, XRayCoordinate[] XRayCoordinateOlds, int collectionTimeMilliseconds);
+        void StartPointListMeasurement(int SPU, int segmentCount, XRayCoordinate[] xrayCoordinates, int collectionTimeMilliseconds);
 
         [OperationContract, FaultContract(typeof(ReturnCodes))]
         void GetPointListSpectrum(int index, out XRaySpectrum spectrum);

@@ -154,13 +154,13 @@ namespace SolriVo.Core.Services.SolriVo
             spectrum = mapper.Map<Interface.Types.XRaySpectrum>(nativeSpectrum);
         }
 
-        public virtual void StartPointListMeasurement(int SPU, int segmentCount, Interface.Types.XRayCoordinate[] XRayCoordinateOlds, int collectionTimeMilliseconds)
+        public virtual void StartPointListMeasurement(int SPU, int segmentCount, Interface.Types.XRayCoordinate[] xrayCoordinates, int collectionTimeMilliseconds)
         {
-            Log.Info($"Capturing {XRayCoordinateOlds.Length} XRays");
+            Log.Info($"Capturing {xrayCoordinates.Length} XRays");
 
-            var nativeXRayCoordinateOlds = mapper.Map<XRayCoordinate[]>(XRayCoordinateOlds);
+            var nativeXRayCoordinates = mapper.Map<XRayCoordinate[]>(xrayCoordinates);
 
-            ThrowOnFailure(iEspritApi.StartPointListMeasurement(connectionId, SPU, segmentCount, nativeXRayCoordinateOlds, collectionTimeMilliseconds));
+            ThrowOnFailure(iEspritApi.StartPointListMeasurement(connectionId, SPU, segmentCount, nativeXRayCoordinates, collectionTimeMilliseconds));
         }
 
         public virtual void GetPointListSpectrum(int index, out Interface.Types.XRaySpectrum spectrum)
