@@ -106,14 +106,12 @@ namespace SolriVo.Core.Services.SolriVo
 
             var buffer = new byte[checked((width * height) + 20000)];  //arbitrary, needed for BMP footer
             int size = buffer.Length;
-            ImageInfo info = new ImageInfo();
 
-            ThrowOnFailure(iEspritApi.ImageAquireImage(connectionId, channel, showProgress, buffer, ref size, out info));
+            ThrowOnFailure(iEspritApi.ImageAquireImage(connectionId, channel, showProgress, buffer, ref size, out imageInfo));
 
             var fileSize = (buffer[5] << 24) + (buffer[4] << 16) + (buffer[3] << 8) + buffer[2];
             var ms = new MemoryStream(buffer, 0, fileSize);
             image = new Bitmap(ms);
-            imageInfo = info;
         }
 
         public virtual void ImageSetPoint(int x, int y)
